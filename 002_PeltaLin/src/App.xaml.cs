@@ -1,14 +1,11 @@
-using PeltaLin.Helpers;
 using PeltaLin.Models;
 using PeltaLin.Resources;
 using PeltaLin.Services;
-using PeltaLin.Services.API;
 using PeltaLin.Services.Connection;
-using PeltaLin.Validators;
 using PeltaLin.ViewModels;
-using PeltaLin.ViewModels.FirstStartup;
 using PeltaLin.Views;
 using Plugin.BLE;
+using Plugin.BLE.Abstractions.Contracts;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Prism;
@@ -20,6 +17,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using Plugin.Settings;
+using Plugin.Settings.Abstractions;
 
 namespace PeltaLin
 {
@@ -33,6 +31,28 @@ namespace PeltaLin
 
         public App(IPlatformInitializer initializer = null) : base(initializer)
         {
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance<IAdapter>(CrossBluetoothLE.Current.Adapter);
+            containerRegistry.RegisterInstance<ISettings>(CrossSettings.Current);
+            containerRegistry.RegisterInstance<IUserDialogs>(UserDialogs.Instance);
+            containerRegistry.RegisterSingleton<ILocalStorageService, LocalStorageService>();
+            if (IsMockyMode)
+                containerRegistry.RegisterSingleton<IDataAccessService, MockyDataAccess>();
+            else
+                containerRegistry.RegisterSingleton<IDataAccessService, DataAccessService>();
+            containerRegistry.RegisterSingleton<IReadWriteDataService, ReadWriteDataService>();
+            containerRegistry.RegisterSingleton<IConnectionService, ConnectionService>();
+            containerRegistry.RegisterSingleton<IBackgroundWorkService, BackgroundWorkService>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<StartPageView>();
+            containerRegistry.RegisterForNavigation<AddDeviceView>();
+            containerRegistry.RegisterForNavigation<CarouselMainView>();
+            containerRegistry.RegisterForNavigation<SettingsView>();
+            containerRegistry.RegisterForNavigation<SelectDeviceView>();
         }
 
         protected override void OnInitialized()

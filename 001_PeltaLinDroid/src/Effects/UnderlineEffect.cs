@@ -4,6 +4,8 @@ using Android.Graphics;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ResolutionGroupName(PeltaLin.Effects.UnderlineEffect.EffectNamespace)]
+[assembly: Xamarin.Forms.ExportEffect(typeof(PeltaLin.Droid.Effects.UnderlineEffect), nameof(PeltaLin.Effects.UnderlineEffect))]
 namespace PeltaLin.Droid.Effects
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using PeltaLin.Droid.Renderers;
-using Xamarin.Forms.Platform.Android.FastRenderers;
 using Android.Widget;
 using Android.Content;
 using Android.Graphics.Drawables;

@@ -6,12 +6,13 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Support.V4.Content;
-using Android.Util;
 using Android.Views;
 using Xamarin.Forms;
 
 namespace PeltaLin.Droid.Renderers
 {
+    using Resources = Android.Content.Res.Resources;
+
     public static class RendererUtils
     {
         public static Drawable GetDrawable(Resources res, int resID)

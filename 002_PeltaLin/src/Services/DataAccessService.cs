@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PeltaLin.Extensions;
-using PeltaLin.Helpers;
 using PeltaLin.Models;
 using PeltaLin.Services.Connection;
 using Plugin.BLE.Abstractions.Contracts;

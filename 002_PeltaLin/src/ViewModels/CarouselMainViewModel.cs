@@ -372,7 +372,7 @@ namespace PeltaLin.ViewModels
         private async Task OnAddThermostatCommandExecuteAsync()
         {
             _userDialogs.ShowLoading();
-            var isfound = await _connectionService.ScanAndConnectDevicesAsync(reUsingStorageDevice: true, string.Empty);
+            var isfound = await _connectionService.ScanAndConnectDevicesAsync(addNew: true, string.Empty);
             if (!isfound)
             {
                 _userDialogs.Alert(Strings.nodevice);
@@ -448,7 +448,7 @@ namespace PeltaLin.ViewModels
             var connection_id = _dataAccessService.StorageConnectedDeviceList[CurrentIndex];
             if (connection_id != null)
             {
-                await _connectionService.ScanAndConnectDevicesAsync(reUsingStorageDevice: false, connection_id.Id);
+                await _connectionService.ScanAndConnectDevicesAsync(addNew: false, connection_id.Id);
             }
         }
 

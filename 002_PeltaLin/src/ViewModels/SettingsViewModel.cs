@@ -1,5 +1,4 @@
 using Prism;
-using Prism.AppModel;
 using Prism.Ioc;
 using System;
 using System.Threading.Tasks;
@@ -7,10 +6,7 @@ using System.Windows.Input;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using Prism.Commands;
-using Prism.Events;
 using Prism.Navigation;
-using Prism.Services;
 using PeltaLin.Tools;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;

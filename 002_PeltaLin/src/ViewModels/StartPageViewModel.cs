@@ -1,13 +1,9 @@
 using Prism;
-using Prism.AppModel;
 using Prism.Ioc;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Prism.Commands;
-using Prism.Events;
 using Prism.Navigation;
-using Prism.Services;
 using PeltaLin.Tools;
 using PeltaLin.Services;
 using Acr.UserDialogs;

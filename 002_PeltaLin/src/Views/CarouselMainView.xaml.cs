@@ -1,6 +1,4 @@
-using PeltaLin.Behaviors;
 using PeltaLin.Resources;
-using PeltaLin.Utilities;
 using PeltaLin.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
