@@ -58,6 +58,8 @@ namespace Xamarin.Forms.Platform.Android
 
         public static bool IsMainThread => Thread.CurrentThread == _thread;
 
+        public static bool IsStarted => _thread != null;
+
         public static void Start()
         {
             lock (_queue)

@@ -186,7 +186,8 @@ namespace PeltaLin.Models
             }
             set
             {
-                // A null mode keeps the current one, but the notifications are still raised.
+                // A null mode keeps the current one and raises nothing, so a picker that clears
+                // its selection does not write back into the mode.
                 if (value != null)
                 {
                     _currentMode = value;
@@ -195,8 +196,8 @@ namespace PeltaLin.Models
                     {
                         fanSpeed = EnumExtensions.Description(FanType.Low);
                     }
+                    OnModeUpdated();
                 }
-                OnModeUpdated();
             }
         }
         void OnModeUpdated()
@@ -290,8 +291,8 @@ namespace PeltaLin.Models
             {
                 
 
-                // Null is ignored, but the fan notifications are raised on every assignment, even
-                // when nothing changed.
+                // Null is ignored and raises nothing; any other assignment raises the fan
+                // notifications, even when nothing changed.
                 if (value != null)
                 {
                     if (_fanSpeed != value)
@@ -299,10 +300,10 @@ namespace PeltaLin.Models
                         _fanSpeed = value;
                     }
                     
+                    RaisePropertyChanged("fanSpeed");
+                    RaisePropertyChanged("FanIcon");
+                    RaisePropertyChanged("FanDisabledIcon");
                 }
-                RaisePropertyChanged("fanSpeed");
-                RaisePropertyChanged("FanIcon");
-                RaisePropertyChanged("FanDisabledIcon");
                
             }
         }
