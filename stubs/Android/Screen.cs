@@ -241,11 +241,13 @@ namespace Xamarin.Forms.Platform.Android
                 if (line.StartsWith("wait"))
                 {
                     Thread.Sleep((int)(double.Parse(line.Substring(4), System.Globalization.CultureInfo.InvariantCulture) * 1000));
-                    continue;
                 }
-                var error = MainLoop.Invoke(() => Execute(line));
-                if (error != null) Output.WriteLine(error);
-                Thread.Sleep(500);
+                else
+                {
+                    var error = MainLoop.Invoke(() => Execute(line));
+                    if (error != null) Output.WriteLine(error);
+                    Thread.Sleep(500);
+                }
                 Output.Write(MainLoop.Invoke(Render));
             }
         }

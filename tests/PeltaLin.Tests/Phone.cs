@@ -37,11 +37,26 @@ namespace PeltaLin.Tests
             WaitFor(() => Platform.CurrentPage != null && Platform.CurrentPage != before);
         }
 
+        /// <summary>Launches with these thermostats paired before and stored in the settings, the first selected.</summary>
+        protected void LaunchPaired(params Thermostat[] thermostats)
+        {
+            foreach (var thermostat in thermostats) thermostat.Paired = true;
+            new PeltaLin.Services.LocalStorageService(Plugin.Settings.CrossSettings.Current).Save("ConnectedDeviceList",
+                new System.Collections.ObjectModel.ObservableCollection<PeltaLin.Models.StorageDeviceModel>(thermostats.Select(t =>
+                    new PeltaLin.Models.StorageDeviceModel { Id = t.Id.ToString(), Name = t.ZoneName, ZoneName = t.ZoneName })));
+            Launch(thermostats);
+            WaitForScreen("Set temperature to");
+        }
+
         protected static T Invoke<T>(Func<T> function) => MainLoop.Invoke(function);
 
         protected static string Screen => Invoke(Xamarin.Forms.Platform.Android.Screen.Render);
 
-        protected static void Do(string command) => Assert.Null(Invoke(() => Xamarin.Forms.Platform.Android.Screen.Execute(command)));
+        protected static void Do(string command)
+        {
+            var error = Invoke(() => Xamarin.Forms.Platform.Android.Screen.Execute(command));
+            if (error != null) throw new Xunit.Sdk.XunitException($"{command}: {error}. The screen:\n{Screen}");
+        }
 
         protected static void WaitFor(Func<bool> condition, int seconds = 15)
         {

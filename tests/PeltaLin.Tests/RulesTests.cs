@@ -23,7 +23,7 @@ namespace PeltaLin.Tests
     {
         public RulesTests()
         {
-            Forms.Init(new Android.Content.Context(), null);
+            Forms.Init(new PeltaLin.Droid.MainActivity(), null);
         }
 
         static string File(ImageSource source) => ((FileImageSource)source).File;
