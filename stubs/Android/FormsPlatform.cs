@@ -356,6 +356,7 @@ namespace Xamarin.Forms.Platform.Android
             _shown = page;
             if (page == null) return;
             AttachRenderers(page);
+            page.IsPlatformEnabled = true;
             page.SendAppearing();
         }
 

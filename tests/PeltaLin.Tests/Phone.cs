@@ -75,10 +75,11 @@ namespace PeltaLin.Tests
             return NumberOf(text);
         }
 
+        /// <summary>The number of the first line, from the one with the text on, that has one.</summary>
         protected static int NumberOf(string text)
         {
-            var line = Screen.Split('\n').First(l => l.Contains(text));
-            return line.StartsWith("[") ? int.Parse(line.Substring(1, line.IndexOf(']') - 1)) : 0;
+            var line = Screen.Split('\n').SkipWhile(l => !l.Contains(text)).FirstOrDefault(l => l.StartsWith("["));
+            return line == null ? 0 : int.Parse(line.Substring(1, line.IndexOf(']') - 1));
         }
 
         public void Dispose()

@@ -217,9 +217,10 @@ namespace PeltaLin.Services
                     await _adapter.StopScanningForDevicesAsync();
                 }
 
-                // A device that is not Disconnected (connected or connecting) is reported as
-                // success without a second connect.
-                if (_currentDevice == null || _currentDevice.Device.State != DeviceState.Disconnected)
+                // A device still connecting is reported as success without a second connect. One
+                // still connected from before (such as a thermostat selected again) goes through
+                // MakingConnectionAsync, so that it is put back in the connected list.
+                if (_currentDevice == null || _currentDevice.Device.State == DeviceState.Connecting)
                 {
                     return true;
                 }
