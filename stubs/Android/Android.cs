@@ -63,7 +63,6 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1
     }
 }
@@ -119,7 +118,6 @@ namespace Android.Graphics
     [Flags]
     public enum PaintFlags
     {
-        None = 0,
         UnderlineText = 8
     }
 
@@ -317,8 +315,6 @@ namespace Android.App
     public class ActivityAttribute : System.Attribute
     {
         public string Theme { get; set; }
-        public string Label { get; set; }
-        public string Icon { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }

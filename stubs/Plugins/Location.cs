@@ -7,9 +7,9 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Location }
+    public enum Permission { Location }
 
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum PermissionStatus { Unknown, Granted }
 }
 
 namespace Plugin.Permissions
