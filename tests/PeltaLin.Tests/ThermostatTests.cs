@@ -194,7 +194,7 @@ namespace PeltaLin.Tests
         [Fact]
         public void SelectListsStoredThermostatsSelectsRemovesAndLimitsToThree()
         {
-            var hall = new Thermostat { ZoneName = "Hall", Mode = "HEAT", Id = System.Guid.Parse("9a7c3d52-1f6e-4b08-8c2d-5e4f3a1b6d90") };
+            var hall = new Thermostat { ZoneName = "Hall", Mode = "HEAT", LedOnOff = 1, Id = System.Guid.Parse("9a7c3d52-1f6e-4b08-8c2d-5e4f3a1b6d90") };
             LaunchPaired(Kitchen(), hall, new Thermostat { ZoneName = "Attic" });
             Do($"tap {WaitForScreen("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("Please select your thermostat")}");
@@ -205,6 +205,7 @@ namespace PeltaLin.Tests
             Do($"tap {NumberOf("Attic") + 1}");
             Do("ok");
             WaitForScreen("(heat.png)  Mode", 30);
+            WaitForScreen("switch: on");
             Assert.Equal(1, CrossSettings.Current.GetValueOrDefault("CurrentIndex", -1));
             Do($"tap {WaitForScreen("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("Please select your thermostat")}");

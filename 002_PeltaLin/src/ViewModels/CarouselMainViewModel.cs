@@ -241,6 +241,7 @@ namespace PeltaLin.ViewModels
         /// </summary>
         public async void OnNavigatingTo(NavigationParameters parameters)
         {
+            SubscribeToDeviceChanges();
             if (CurrentDevice.DeviceInRange && parameters.ContainsKey("Data"))
             {
                 var deviceValue = parameters.GetValue<NewDataModel>("Data");
