@@ -13,11 +13,11 @@ using Plugin.BLE.Thermostats;
 
 namespace Plugin.BLE.Abstractions
 {
-    public enum DeviceState { Disconnected, Connecting, Connected, Limited }
+    public enum DeviceState { Disconnected, Connecting, Connected }
 
     public enum AdvertisementRecordType { UuidsComplete128Bit = 0x07, ManufacturerSpecificData = 0xFF }
 
-    public enum ConnectionInterval { Normal, High, Low }
+    public enum ConnectionInterval { }
 
     public class AdvertisementRecord
     {
@@ -56,14 +56,12 @@ namespace Plugin.BLE.Abstractions.Contracts
 {
     public interface ICharacteristic
     {
-        Guid Id { get; }
         Task<byte[]> ReadAsync();
         Task<bool> WriteAsync(byte[] data);
     }
 
     public interface IService
     {
-        Guid Id { get; }
         Task<ICharacteristic> GetCharacteristicAsync(Guid id);
         Task<IList<ICharacteristic>> GetCharacteristicsAsync();
     }
@@ -72,15 +70,9 @@ namespace Plugin.BLE.Abstractions.Contracts
     {
         Guid Id { get; }
         string Name { get; }
-        int Rssi { get; }
-        object NativeDevice { get; }
         DeviceState State { get; }
         IList<AdvertisementRecord> AdvertisementRecords { get; }
         Task<IService> GetServiceAsync(Guid id, CancellationToken cancellationToken = default);
-        Task<IList<IService>> GetServicesAsync(CancellationToken cancellationToken = default);
-        Task<int> RequestMtuAsync(int requestValue);
-        bool UpdateConnectionInterval(ConnectionInterval interval);
-        Task<bool> UpdateRssiAsync();
     }
 
     public interface IAdapter
@@ -176,7 +168,7 @@ namespace Plugin.BLE
         {
             var thermostat = ThermostatStore.Find(device.Id);
             if (!CrossBluetoothLE.Current.IsOn || thermostat == null || !thermostat.InReach)
-                throw new Exception($"Device {device.Id} is out of reach.");
+                return Task.FromException(new Exception($"Device {device.Id} is out of reach."));
             ((ThermostatDevice)device).Connected = true;
             ThermostatStore.Update(device.Id, t =>
             {
@@ -208,10 +200,6 @@ namespace Plugin.BLE
 
         public string Name => Thermostat?.ZoneName;
 
-        public int Rssi => -60;
-
-        public object NativeDevice => this;
-
         /// <summary>A connected thermostat that goes out of reach, or Bluetooth switched off, drops to Disconnected.</summary>
         public DeviceState State
         {
@@ -230,18 +218,9 @@ namespace Plugin.BLE
 
         public Task<IService> GetServiceAsync(Guid id, CancellationToken cancellationToken = default)
         {
-            if (State != DeviceState.Connected) throw new Exception($"Device {Id} is not connected.");
+            if (State != DeviceState.Connected) return Task.FromException<IService>(new Exception($"Device {Id} is not connected."));
             return Task.FromResult<IService>(id == Thermostat.ServiceId ? new Service(this) : null);
         }
-
-        public async Task<IList<IService>> GetServicesAsync(CancellationToken cancellationToken = default) =>
-            new List<IService> { await GetServiceAsync(Thermostat.ServiceId, cancellationToken) };
-
-        public Task<int> RequestMtuAsync(int requestValue) => Task.FromResult(requestValue);
-
-        public bool UpdateConnectionInterval(ConnectionInterval interval) => true;
-
-        public Task<bool> UpdateRssiAsync() => Task.FromResult(true);
     }
 
     class Service : IService
@@ -252,8 +231,6 @@ namespace Plugin.BLE
         {
             _device = device;
         }
-
-        public Guid Id => Thermostat.ServiceId;
 
         public Task<ICharacteristic> GetCharacteristicAsync(Guid id) =>
             Task.FromResult<ICharacteristic>(Thermostat.Characteristics.Contains(id) ? new Characteristic(_device, id) : null);

@@ -1,13 +1,12 @@
 // Stand-in for Acr.UserDialogs: alerts, confirms and loading dialogs stay open on the stand-in
 // screen until the user answers them (or, for loading, until the app hides them).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
 namespace Acr.UserDialogs
 {
-    public interface IProgressDialog : IDisposable
+    public interface IProgressDialog
     {
         bool IsShowing { get; }
         void Hide();
@@ -15,7 +14,7 @@ namespace Acr.UserDialogs
 
     public interface IUserDialogs
     {
-        IDisposable Alert(string message, string title = null, string okText = null);
+        void Alert(string message, string title = null, string okText = null);
         Task AlertAsync(string message, string title = null, string okText = null);
         Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null);
         void ShowLoading(string title = null);
@@ -44,8 +43,6 @@ namespace Acr.UserDialogs
 
         public void Hide() => Close(0);
 
-        public void Dispose() => Hide();
-
         public void Close(int answer)
         {
             UserDialogs.Remove(this);
@@ -57,10 +54,7 @@ namespace Acr.UserDialogs
     {
         static readonly List<OpenDialog> _open = new List<OpenDialog>();
 
-        public static IUserDialogs Instance { get; set; } = new UserDialogs();
-
-        /// <summary>Raised whenever a dialog opens or closes.</summary>
-        public static event Action Changed;
+        public static IUserDialogs Instance { get; } = new UserDialogs();
 
         public static IList<OpenDialog> Open
         {
@@ -70,7 +64,6 @@ namespace Acr.UserDialogs
         public static OpenDialog Show(OpenDialog dialog)
         {
             lock (_open) _open.Add(dialog);
-            Changed?.Invoke();
             return dialog;
         }
 
@@ -81,12 +74,10 @@ namespace Acr.UserDialogs
 
         internal static void Remove(OpenDialog dialog)
         {
-            bool removed;
-            lock (_open) removed = _open.Remove(dialog);
-            if (removed) Changed?.Invoke();
+            lock (_open) _open.Remove(dialog);
         }
 
-        public IDisposable Alert(string message, string title = null, string okText = null) =>
+        public void Alert(string message, string title = null, string okText = null) =>
             Show(new OpenDialog { Message = message, Title = title, OkText = okText ?? "OK" });
 
         public Task AlertAsync(string message, string title = null, string okText = null) =>

@@ -26,7 +26,6 @@ namespace Prism.Ioc
     public interface IContainerProvider
     {
         T Resolve<T>();
-        object Resolve(Type type);
     }
 
     public interface IContainerRegistry
@@ -173,8 +172,6 @@ namespace Prism.Unity
 
         public T Resolve<T>() => Instance.Resolve<T>();
 
-        public object Resolve(Type type) => Instance.Resolve(type);
-
         public void RegisterInstance<T>(T instance) => Instance.RegisterInstance(instance);
 
         public void RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Instance.RegisterSingleton<TFrom, TTo>();
@@ -196,7 +193,6 @@ namespace Prism.Unity
     {
         protected PrismApplication(IPlatformInitializer initializer = null)
         {
-            Registry.RegisterInstance<IContainerProvider>(Registry);
             initializer?.RegisterTypes(Registry);
             RegisterTypes(Registry);
             OnInitialized();
