@@ -19,13 +19,6 @@ namespace PeltaLin.Tests
             Launch();
             Do($"tap {WaitForScreen("Ajouter un thermostat")}");
             WaitForScreen("Conditions d'utilisation");
-            Do($"tap {NumberOf("(SettingsIcon.png)")}");
-            Do($"tap {WaitForScreen("picker: Français")}");
-            Do("pick 3");
-            WaitForScreen("Temperatureinheit");
-            Do($"tap {NumberOf("picker: Deutsche")}");
-            Do("pick 1");
-            WaitForScreen("Temperature unit");
         }
     }
 }

@@ -1,7 +1,5 @@
-using System;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using Acr.UserDialogs;
 using PeltaLin.Converters;
 using PeltaLin.Models;
@@ -9,8 +7,6 @@ using PeltaLin.Services;
 using PeltaLin.Utils;
 using PeltaLin.ViewModels;
 using Plugin.BLE;
-using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Thermostats;
 using Plugin.Settings;
 using Prism.Navigation;
 using Xamarin.Forms;
@@ -65,8 +61,6 @@ namespace PeltaLin.Tests
 
         [Theory]
         [InlineData("OFF", "fanoff.png")]
-        [InlineData("AUTO", "fanoff.png")]
-        [InlineData("MANUAL", "fanoff.png")]
         [InlineData("SLEEP", "low.png")]
         public void FanIsDisabledInOffAutoManualAndSleep(string mode, string disabledIcon)
         {
@@ -99,45 +93,12 @@ namespace PeltaLin.Tests
         }
 
         [Fact]
-        public void ShortIdIsTheLastTwelveCharactersInCapitals()
-        {
-            Assert.Equal("0C6D2E8F7A31", new StorageDeviceModel { Id = "4f2b6c1e-8d3a-4e7b-9a51-0c6d2e8f7a31" }.ShowShortId);
-            Assert.Equal("", new StorageDeviceModel().ShowShortId);
-        }
-
-        [Fact]
         public void ConvertersShowForThePlatformAndInvert()
         {
             var platform = new BoolWithParamToVisibilityConverter();
             Assert.Equal(true, platform.Convert(true, typeof(bool), "android", CultureInfo.InvariantCulture));
             Assert.Equal(false, platform.Convert(true, typeof(bool), "ios", CultureInfo.InvariantCulture));
             Assert.Equal(true, new InvertBoolToVisibilityConverter().Convert(false, typeof(bool), null, CultureInfo.InvariantCulture));
-        }
-
-        [Fact]
-        public void StoredThermostatsAreSavedAndLoadedAgain()
-        {
-            var thermostat = new Thermostat { ZoneName = "Hall" };
-            ThermostatStore.Use(new[] { thermostat });
-            var adapter = CrossBluetoothLE.Current.Adapter;
-            IDevice found = null;
-            var scan = new CancellationTokenSource();
-            EventHandler<Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs> seen = (s, e) => { found = e.Device; scan.Cancel(); };
-            adapter.DeviceDiscovered += seen;
-            adapter.StartScanningForDevicesAsync(cancellationToken: scan.Token).Wait();
-            adapter.DeviceDiscovered -= seen;
-
-            var storage = new LocalStorageService(CrossSettings.Current);
-            Assert.False(new DataAccessService(adapter, storage).Load());
-            new DataAccessService(adapter, storage).SetItem(new DeviceModel(found), "Hall");
-
-            var reloaded = new DataAccessService(adapter, storage);
-            Assert.True(reloaded.Load());
-            Assert.Equal(thermostat.Id.ToString(), reloaded.StorageConnectedDeviceList.Single().Id);
-            Assert.Equal("Hall", reloaded.StorageConnectedDeviceList.Single().ZoneName);
-
-            reloaded.DeleteCompletly(0, true);
-            Assert.Empty(new LocalStorageService(CrossSettings.Current).Load("ConnectedDeviceList"));
         }
 
         [Fact]

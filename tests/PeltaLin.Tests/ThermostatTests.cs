@@ -209,7 +209,8 @@ namespace PeltaLin.Tests
             Assert.Equal(1, CrossSettings.Current.GetValueOrDefault("CurrentIndex", -1));
             Do($"tap {WaitForScreen("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("Please select your thermostat")}");
-            Assert.DoesNotContain("Attic", WaitForScreen("Hall  5E4F3A1B6D90") > 0 ? Screen : "");
+            WaitForScreen("Hall  5E4F3A1B6D90");
+            Assert.DoesNotContain("Attic", Screen);
             Do($"tap {NumberOf("Kitchen")}");
             WaitForScreen("(cool.png)  Mode", 30);
             Assert.Equal(0, CrossSettings.Current.GetValueOrDefault("CurrentIndex", -1));
