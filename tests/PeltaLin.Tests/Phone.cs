@@ -23,6 +23,7 @@ namespace PeltaLin.Tests
         protected Phone()
         {
             Environment.SetEnvironmentVariable("PELTALIN_SETTINGS", SettingsFile);
+            PeltaLin.Resources.Strings.Culture = new System.Globalization.CultureInfo("en-US");
             Environment.SetEnvironmentVariable("PELTALIN_THERMOSTATS", null);
             CrossBluetoothLE.Current.IsOn = true;
             CrossBluetoothLE.Current.Adapter.ScanTimeout = 2000;
