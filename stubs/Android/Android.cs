@@ -371,7 +371,8 @@ namespace Android.App
 
     /// <summary>
     /// Shown on the stand-in screen as an open dialog: "pick N" chooses an item, "cancel" the
-    /// negative button. Hide closes it without a dismiss, as on Android.
+    /// negative button. Dismiss closes it and raises DismissEvent; Hide closes it without a dismiss,
+    /// as on Android.
     /// </summary>
     public class AlertDialog : IDisposable
     {
@@ -399,6 +400,12 @@ namespace Android.App
                 return;
             }
             _negativeClicked?.Invoke(this, new DialogClickEventArgs(-2));
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Dismiss()
+        {
+            Hide();
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 

@@ -78,6 +78,7 @@ namespace PeltaLin.Tests
             WaitForScreen("pick 2: °F");
             Do("pick 2");
             WaitFor(() => picker.SelectedIndex == 1);
+            Assert.False(Invoke(() => picker.IsFocused));
 
             var entryRenderer = new PeltaLin.Droid.Renderers.CEntryRenderer(Forms.Context);
             Invoke(() => { entryRenderer.SetElement(new CEntry()); return 0; });

@@ -27,6 +27,8 @@ namespace PeltaLin.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Picker> e)
         {
             base.OnElementChanged(e);
+            // NewElement is null when the renderer is being detached; there is nothing to set up.
+            if (e.NewElement == null) return;
             var _iface = Element as CPicker;
             var thisTextView = (TextView)Control;
             // Uses the CPicker placeholder as the hint on the native text view.
@@ -77,11 +79,9 @@ namespace PeltaLin.Droid.Renderers
                     var _iface = Element as CPicker;
                     ((IElementController)model).SetValueFromRenderer(Xamarin.Forms.Picker.SelectedIndexProperty, e.Which);
                     _iface.OnSelectedIndexChanged(null, EventArgs.Empty);
-                        // The dialog is cleared here and in the dismiss handler, so the field is
-                        // null once the dialog closes.
-                        _dialog.Hide();
-                        _dialog.Dispose();
-                        _dialog = null;
+                        // Dismissing runs the dismiss handler, which clears IsFocused and the
+                        // field, so the field is null once the dialog closes.
+                        _dialog.Dismiss();
                 });
             }
             builder.SetNegativeButton(global::Android.Resource.String.Cancel, (o, args) => { });
