@@ -53,13 +53,22 @@ namespace PeltaLin.Tests
         }
 
         [Fact]
-        public void ResumeWithBluetoothOffShowsTheBluetoothAlert()
+        public void ResumeWithBluetoothOffShowsTheBluetoothAlertAndRestartsTheWorkers()
         {
             Launch();
             Do("sleep");
             Do("bluetooth off");
             Do("resume");
             WaitForScreen("Bluetooth is disabled: Bluetooth must be enabled, go to \"Settings\"");
+
+            Do("sleep");
+            Do("resume");
+            var workers = Invoke(() => App.Resolve<PeltaLin.Services.IBackgroundWorkService>());
+            for (var i = 0; i < 10; i++)
+            {
+                System.Threading.Thread.Sleep(250);
+                Assert.True(workers.DataWorkerRunning);
+            }
         }
 
         [Fact]

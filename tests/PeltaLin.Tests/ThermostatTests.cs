@@ -2,6 +2,8 @@ using System.Linq;
 using Plugin.BLE;
 using Plugin.BLE.Thermostats;
 using Plugin.Settings;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace PeltaLin.Tests
@@ -92,16 +94,23 @@ namespace PeltaLin.Tests
             WaitFor(() => kitchen.Mode == "HEAT");
             WaitForScreen("(heat.png)  Mode", 20);
             Assert.Contains("14°", Screen);
+            kitchen.SetPoint = 59;
+            Do($"tap {WaitForScreen("15°")}");
+            WaitForScreen("pick 5: 14");
+            Do("pick 5");
+            WaitFor(() => kitchen.SetPoint == 57);
 
             Do($"tap {NumberOf("Fan")}");
             WaitForScreen("pick 3: HIGH");
             Assert.DoesNotContain("AUTO", Screen);
             Do("cancel");
 
+            var setTemperaturePicker = Invoke(() => ((Page)Platform.CurrentPage).FindByName<Picker>("setTemperaturePicker"));
             Do($"tap {NumberOf("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("picker: °C")}");
             Do("pick 2");
             Do($"tap {NumberOf("Back")}");
+            Assert.Equal("57", Invoke(() => setTemperaturePicker.SelectedItem));
             WaitForScreen("57°");
             Do($"tap {NumberOf("Set temperature to")}");
             WaitForScreen("pick 26: 75");
@@ -184,6 +193,10 @@ namespace PeltaLin.Tests
             WaitForScreen("-- dialog: Confirm action: Are you sure that you want to delete termostat from your account?");
             Do("ok");
             WaitForScreen("(heat.png)  Mode", 30);
+            Do($"tap {NumberOf("Mode")}");
+            WaitForScreen("pick 4: COOL");
+            Do("pick 4");
+            WaitFor(() => hall.Mode == "COOL");
             Do($"tap {WaitForScreen("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("Delete Termostat")}");
             Do($"ok");
@@ -207,6 +220,10 @@ namespace PeltaLin.Tests
             WaitForScreen("(heat.png)  Mode", 30);
             WaitForScreen("switch: on");
             Assert.Equal(1, CrossSettings.Current.GetValueOrDefault("CurrentIndex", -1));
+            Do($"tap {NumberOf("Mode")}");
+            WaitForScreen("pick 5: AUTO");
+            Do("pick 5");
+            WaitFor(() => hall.Mode == "AUTO");
             Do($"tap {WaitForScreen("(SettingsIcon.png)")}");
             Do($"tap {WaitForScreen("Please select your thermostat")}");
             WaitForScreen("Hall  5E4F3A1B6D90");
@@ -227,6 +244,12 @@ namespace PeltaLin.Tests
             LaunchPaired(kitchen);
             kitchen.InReach = false;
             WaitForScreen("Thermostat not in range", 30);
+            Do($"tap {NumberOf("(SettingsIcon.png)")}");
+            Do($"tap {WaitForScreen("Back")}");
+            WaitForScreen("-- dialog: Could not connect to the thermostat");
+            System.Threading.Thread.Sleep(300);
+            Assert.Single(Screen.Split('\n'), line => line.Contains("Could not connect"));
+            Do("ok");
             kitchen.InReach = true;
             WaitForScreen("(cool.png)  Mode", 30);
         }

@@ -48,7 +48,8 @@ namespace PeltaLin.Models
         }
 
         /// <summary>
-        /// Always the opposite of DeviceInRange. Retries raises the notification for both.
+        /// Always the opposite of DeviceInRange. Retries and ZoneName raise the notification for
+        /// both.
         /// </summary>
         public bool DeviceNotInRange {
             get {
@@ -94,6 +95,8 @@ namespace PeltaLin.Models
                     if (_zoneName != value)
                     {
                         SetProperty(ref _zoneName, value);
+                        RaisePropertyChanged(nameof(DeviceInRange));
+                        RaisePropertyChanged(nameof(DeviceNotInRange));
                     }
                 }
             }
@@ -169,6 +172,7 @@ namespace PeltaLin.Models
                 {
                     SetProperty(ref _setTemperatureF, value);
                     RaisePropertyChanged("SetTemperatureFormatted");
+                    RaisePropertyChanged("SetTemperature");
                 }
             }
         }
@@ -543,6 +547,7 @@ namespace PeltaLin.Models
             RaisePropertyChanged("TemperatureList");
             RaisePropertyChanged("CurrentTemperatureFormatted");
             RaisePropertyChanged("SetTemperatureFormatted");
+            RaisePropertyChanged("SetTemperature");
         }
        
     }

@@ -122,7 +122,8 @@ namespace PeltaLin.Services
                     }
                     catch (OperationCanceledException)
                     {
-                        DataWorkerRunning = false;
+                        // A loop replaced by a restart leaves the flag to the new loop.
+                        if (cancelToken == _dataCancelTokenSource.Token) DataWorkerRunning = false;
                     }
                     catch (Exception ex)
                     {
@@ -139,9 +140,10 @@ namespace PeltaLin.Services
                         }
                     }
 
-                    if (_dataCancelTokenSource.IsCancellationRequested)
+                    // This loop's own token, so a loop stopped and replaced by a quick restart ends.
+                    if (cancelToken.IsCancellationRequested)
                     {
-                        DataWorkerRunning = false;
+                        if (cancelToken == _dataCancelTokenSource.Token) DataWorkerRunning = false;
                         return;
                     }
 

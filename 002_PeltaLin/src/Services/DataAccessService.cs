@@ -89,11 +89,10 @@ namespace PeltaLin.Services
                 }
             }
 
-            // When the device is in the list, every entry in ConnectedDeviceList is removed, not
-            // only the matching one.
+            // When the device is in the list, its entry is removed from ConnectedDeviceList.
             if (item.Device != null && ConnectedDeviceList.Any(x => x.Device.Id == item.Device.Id))
             {
-                foreach (var i in ConnectedDeviceList.ToList())
+                foreach (var i in ConnectedDeviceList.Where(x => x.Device.Id == item.Device.Id).ToList())
                 {
                     ConnectedDeviceList.Remove(i);
                 }
@@ -113,10 +112,9 @@ namespace PeltaLin.Services
                 device = ConnectedDeviceList[0];
             }
             else if (fromList && ConnectedDeviceList.Count > 0
-                && LostConnectionDeviceList.Count > index + 1 
-                && LostConnectionDeviceList[index].Id == StorageConnectedDeviceList[index].Id)
+                && ConnectedDeviceList.Any(s => s.Id == StorageConnectedDeviceList[index].Id))
             {
-                device = ConnectedDeviceList[index];
+                device = ConnectedDeviceList.First(s => s.Id == StorageConnectedDeviceList[index].Id);
             }
             else if (!fromList && LostConnectionDeviceList.Count > 0)
             {
@@ -124,7 +122,7 @@ namespace PeltaLin.Services
                 LostConnectionDeviceList.RemoveAt(index);
             }
             else if (fromList && LostConnectionDeviceList.Count > 0
-                && LostConnectionDeviceList.Count > index + 1 
+                && LostConnectionDeviceList.Count > index 
                 && LostConnectionDeviceList[index].Id == StorageConnectedDeviceList[index].Id)
             {
                 device = LostConnectionDeviceList[index];
@@ -149,9 +147,11 @@ namespace PeltaLin.Services
 
         public void ClearStorageConnectedDeviceList()
         {
-            // Clears every settings value, not only the device list key, so "CurrentIndex" is
-            // reset as well.
-            _localStorageService.InvalidateAll();
+            // Empties the stored list in memory and under its settings key, and resets
+            // "CurrentIndex"; the other settings are kept.
+            StorageConnectedDeviceList.Clear();
+            _localStorageService.Save(_connectedDeviceListKey, StorageConnectedDeviceList);
+            CrossSettings.Current.AddOrUpdateValue("CurrentIndex", 0);
         }
 
         public void SaveZoneName()

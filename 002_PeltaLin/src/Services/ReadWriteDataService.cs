@@ -127,16 +127,16 @@ namespace PeltaLin.Services
             // attempted now throws and is retried by SendDataAsync.
             _isCanWrite = false;
 
-            IService service = await GetServiceAsync(device);
-
-            if (service == null)
-            {
-                _isCanWrite = true;
-                return;
-            }
-
             try
             {
+                IService service = await GetServiceAsync(device);
+
+                if (service == null)
+                {
+                    _isCanWrite = true;
+                    return;
+                }
+
                 byte[] dataZoneName = await (await service.GetCharacteristicAsync(Guid.Parse(_zoneIdCharacteristic))).ReadAsync();
                 byte[] dataRoomTemp = await (await service.GetCharacteristicAsync(Guid.Parse(_roomTemperatureCharacteristic))).ReadAsync();
                 byte[] dataModeOfOperations = await (await service.GetCharacteristicAsync(Guid.Parse(_modeOfOperationsCharacteristic))).ReadAsync();
@@ -211,6 +211,8 @@ namespace PeltaLin.Services
             }
             catch (Exception exception)
             {
+                // A failed service lookup or read restores write access too.
+                _isCanWrite = true;
                 throw exception;
             }
             _isCanWrite = true;
@@ -298,11 +300,11 @@ namespace PeltaLin.Services
                         _dataAccessService.CurrentDeviceValue.SetTemperature_Read = valueToSend.ToString();
 
                     // Sends the unit flag together with the set point, but its write result does
-                    // not update any _Read field.
+                    // not update any _Read field, and a failed set point write stays failed.
                     characteristic = await service.GetCharacteristicAsync(Guid.Parse(_celsiusCharacteristic));
                     byte valueToSend1 = byte.Parse(newDataModel.IsCelsius);
                     var buffer1 = new byte[] { valueToSend1 };
-                    isWrite = await characteristic.WriteAsync(buffer1);
+                    isWrite = isWrite && await characteristic.WriteAsync(buffer1);
                 }
 
                 if (newDataModel.CurrentMode != null & isWrite)

@@ -135,12 +135,19 @@ namespace PeltaLin.ViewModels
             }
             catch (CharacteristicReadException exception)
             {
-                // Only this read failure hides the loader; any other CharacteristicReadException
-                // is swallowed with the loader still showing and background work stopped.
+                // Every read failure hides the loader and restarts background work; one other than
+                // the insufficient encryption is also reported as no device connected.
                 if (exception.Message.Contains("Encryption is insufficient"))
                 {
                     this.userDialogs.HideLoading();
                 }
+                else
+                {
+                    this.userDialogs.Alert(Strings.nodevice);
+                    userDialogs.HideLoading();
+                }
+
+                _backgroundWorkService.OnStartBackGroundWork();
             }
         }
 

@@ -66,7 +66,7 @@ namespace PeltaLin.ViewModels
             // The first initial status report closes the dialog and, if the unit is out of range,
             // alerts the user. Setting trials to 1000 then ends the polling loop on its next
             // check.
-            _backgroundWorkService.InitialDeviceStatus += (s, e) =>
+            EventHandler<bool> onInitialDeviceStatus = (s, e) =>
             {
                 bool inRange = e;
                 if (loadingDialog.IsShowing)
@@ -74,11 +74,12 @@ namespace PeltaLin.ViewModels
                 if (!inRange)
                     _userDialogs.Alert(Strings.couldnotConnect);
 
-                // Any value of 80 or more stops the loop below. This handler is added again on
-                // every call and is never removed.
+                // Any value of 80 or more stops the loop below. This handler is added on every
+                // call and removed once the loop ends.
                 trials = 1000;
 
             };
+            _backgroundWorkService.InitialDeviceStatus += onInitialDeviceStatus;
 
             // The loop runs at least once, so the dialog stays up for at least 500 ms even when
             // the unit is already in range.
@@ -87,6 +88,7 @@ namespace PeltaLin.ViewModels
                 await Task.Delay(500);
                 trials++;
             } while (!CurrentDevice.DeviceInRange && trials < 80);
+            _backgroundWorkService.InitialDeviceStatus -= onInitialDeviceStatus;
             // This catches the timeout case and the in-range case, where the status handler may
             // not have hidden the dialog yet.
             if (loadingDialog.IsShowing)
@@ -315,8 +317,7 @@ namespace PeltaLin.ViewModels
         public async Task SendData(string propertyName, Device_Value deviceValue)
         {
             // While IsWriting is true, incoming device updates are ignored so that they do not
-            // overwrite the value being sent. It stays true after the write finishes until the
-            // next call to SendData.
+            // overwrite the value being sent. It is cleared again once the write finishes.
             IsWriting = false;
             NewDataModel deviceData = null;
             if (propertyName == "CurrentMode")
@@ -368,6 +369,7 @@ namespace PeltaLin.ViewModels
                 IsWriting = true;
                 IDevice device = _dataAccessService.ConnectedDeviceList[0].Device;
                 await _readWriteDataService.SendDataAsync(device, deviceData);
+                IsWriting = false;
             }
         }
         private async Task OnAddThermostatCommandExecuteAsync()

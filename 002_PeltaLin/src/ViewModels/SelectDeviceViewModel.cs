@@ -96,9 +96,10 @@ namespace PeltaLin.ViewModels
                 if (answer == true)
                 {
 
-                    // If the device is not found, index is -1 and is passed to DeleteCompletly as
-                    // it is.
+                    // A stale item whose device is no longer in the list deletes nothing.
                     var index = DeviceList.ToList().FindIndex(s => s.Id == selectedDevice.Id);
+                    if (index == -1)
+                        return;
 
                     dataAccessService.DeleteCompletly(index, true);
                     // After a delete, the selection moves to the previous entry, or stays at 0
@@ -107,6 +108,12 @@ namespace PeltaLin.ViewModels
                         CurrentIndex = index - 1;
                     else
                         CurrentIndex = index;
+                    // The selection may now be another thermostat. Any other one leaves the
+                    // connected list, as on a tap, so writes go to the one the main screen shows.
+                    foreach (var connectedDevice in dataAccessService.ConnectedDeviceList.Where(s => s.Id != DeviceList.ElementAtOrDefault(CurrentIndex)?.Id).ToList())
+                    {
+                        dataAccessService.ConnectedDeviceList.Remove(connectedDevice);
+                    };
                     RaisePropertyChanged(nameof(DeviceList));
                     // With no saved units left, the app resets to the start page, and the user has
                     // to pair again.
