@@ -110,7 +110,8 @@ namespace PeltaLin.ViewModels
                         CurrentIndex = index;
                     // The selection may now be another thermostat. Any other one leaves the
                     // connected list, as on a tap, so writes go to the one the main screen shows.
-                    foreach (var connectedDevice in dataAccessService.ConnectedDeviceList.Where(s => s.Id != DeviceList.ElementAtOrDefault(CurrentIndex)?.Id).ToList())
+                    var selectedId = DeviceList.ElementAtOrDefault(CurrentIndex)?.Id;
+                    foreach (var connectedDevice in dataAccessService.ConnectedDeviceList.Where(s => s.Id != selectedId).ToList())
                     {
                         dataAccessService.ConnectedDeviceList.Remove(connectedDevice);
                     };
