@@ -77,7 +77,7 @@ namespace PeltaLin
         private void SetLocale()
         {
             // With no saved choice the language falls back to en-US.
-            var saved = CrossSettings.Current.GetValueOrDefault("SelectedLanguage", "en-US");
+            var saved = CrossSettings.Current.GetValueOrDefault(Constants.LANGUAGE_KEY, Constants.DEFAULT_LANGUAGE);
             Strings.Culture = new CultureInfo(saved);
         }
 

@@ -18,7 +18,7 @@ namespace PeltaLin.DataTemplateSelectors
 
             // The ZoneName "list_page" selects the list template. Any other name gets the detail
             // template.
-            if (deviceValue.ZoneName.Equals("list_page"))
+            if (deviceValue.ZoneName.Equals(Constants.LIST_PAGE_MARKER))
                 return DeviceListTemplate;
             return DeviceDetailTemplate;
         }

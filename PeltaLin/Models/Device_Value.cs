@@ -137,20 +137,20 @@ namespace PeltaLin.Models
         /// </summary>
         public string CurrentTemperatureFormatted
         {
-            get { return (SelectedTempScale == "°C" ? Convert.ToString(((Convert.ToInt32(CurrentTemperature) - 32) * 10 / 9 + 1 ) / 2) : CurrentTemperature) + ENDING_TEMPERATURE; }
+            get { return (SelectedTempScale == Constants.TEMP_SCALE_C ? Convert.ToString(((Convert.ToInt32(CurrentTemperature) - 32) * 10 / 9 + 1 ) / 2) : CurrentTemperature) + ENDING_TEMPERATURE; }
         }
         public string SetTemperature
         {
             // Same rounding as CurrentTemperatureFormatted, applied to the stored Fahrenheit
             // target.
-            get { return SelectedTempScale == "°C" ? Convert.ToString(((Convert.ToInt32(_setTemperatureF)-32)* 10 / 9 + 1)/2) : _setTemperatureF; }
+            get { return SelectedTempScale == Constants.TEMP_SCALE_C ? Convert.ToString(((Convert.ToInt32(_setTemperatureF)-32)* 10 / 9 + 1)/2) : _setTemperatureF; }
             set
             {
                 if (value!=null)
                 {
                     // Celsius input is converted back to Fahrenheit with rounding: 22 °C gives
                     // (22*18/5 + 1)/2 + 32 = (79+1)/2 + 32 = 72, which converts back to 22.
-                    if (SelectedTempScale == "°C")
+                    if (SelectedTempScale == Constants.TEMP_SCALE_C)
                     {
                         value = Convert.ToString((Convert.ToInt32(value) * 18/5 + 1) / 2 + 32);
                     }
@@ -371,17 +371,17 @@ namespace PeltaLin.Models
         /// <summary>
         /// The picker range is 10–32 °C or 50–90 °F. A new list is built on each read.
         /// </summary>
-        public IList<string> TemperatureList => SelectedTempScale == "°C" ? new List<String>() {  "10", "11", "12", "13", "14", "15", "16", "17", "18", "19", "20", "21", "22", "23", "24", "25", "26", "27", "28", "29", "30", "31", "32" } : new List<String>() {  "50", "51", "52", "53", "54", "55", "56", "57", "58", "59", "60", "61", "62", "63", "64", "65", "66", "67", "68", "69", "70", "71", "72", "73", "74", "75", "76", "77", "78", "79", "80", "81","82", "83","84","85","86","87","88","89","90"};
+        public IList<string> TemperatureList => SelectedTempScale == Constants.TEMP_SCALE_C ? new List<String>() {  "10", "11", "12", "13", "14", "15", "16", "17", "18", "19", "20", "21", "22", "23", "24", "25", "26", "27", "28", "29", "30", "31", "32" } : new List<String>() {  "50", "51", "52", "53", "54", "55", "56", "57", "58", "59", "60", "61", "62", "63", "64", "65", "66", "67", "68", "69", "70", "71", "72", "73", "74", "75", "76", "77", "78", "79", "80", "81","82", "83","84","85","86","87","88","89","90"};
         public string SelectedTempScale
         {
             get
             {
                 // Read from settings on every access. Any stored value other than "°F" is treated
                 // as Celsius, which is also the default.
-                string scale = CrossSettings.Current.GetValueOrDefault("SelectedTempScale", "°C");
-                if (scale != "°F")
+                string scale = CrossSettings.Current.GetValueOrDefault(Constants.TEMP_SCALE_KEY, Constants.DEFAULT_TEMP_SCALE);
+                if (scale != Constants.TEMP_SCALE_F)
                 {
-                    scale = "°C";
+                    scale = Constants.TEMP_SCALE_C;
                 }
                 return scale;
             }

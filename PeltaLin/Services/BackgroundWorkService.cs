@@ -67,8 +67,8 @@ namespace PeltaLin.Services
         /// </summary>
         public int CurrentDeviceIndex
         {
-            get => CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0);
-            set => CrossSettings.Current.AddOrUpdateValue("CurrentIndex", value);
+            get => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
+            set => CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, value);
         }
 
         #region---DataWorker---

@@ -151,8 +151,8 @@ namespace PeltaLin.Services
         /// </summary>
         private int CurrentDeviceIndex
         {
-            get => CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0);
-            set => CrossSettings.Current.AddOrUpdateValue("CurrentIndex", value);
+            get => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
+            set => CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, value);
         }
 
         private void StartAdapterScanning()

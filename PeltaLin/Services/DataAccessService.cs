@@ -151,7 +151,7 @@ namespace PeltaLin.Services
             // "CurrentIndex"; the other settings are kept.
             StorageConnectedDeviceList.Clear();
             _localStorageService.Save(_connectedDeviceListKey, StorageConnectedDeviceList);
-            CrossSettings.Current.AddOrUpdateValue("CurrentIndex", 0);
+            CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, 0);
         }
 
         public void SaveZoneName()

@@ -29,7 +29,7 @@ namespace PeltaLin.Services
                     { get => MockyDeviceList[CurrentIndex]; 
                         set { } }
 
-        public int CurrentIndex { get => CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0); }
+        public int CurrentIndex { get => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0); }
         public List<DeviceModel> LostConnectionDeviceList { get; set; } = new List<DeviceModel>();
         /// <summary>
         /// Three placeholder devices so that screens listing connected devices have entries to

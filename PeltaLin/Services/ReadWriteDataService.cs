@@ -69,7 +69,7 @@ namespace PeltaLin.Services
         /// Index of the current device in StorageConnectedDeviceList, kept in settings; 0 when
         /// nothing is saved.
         /// </summary>
-        private int CURRENT_INDEX => CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0);
+        private int CURRENT_INDEX => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
 
         /// <summary>
         /// Retries the write by recursion until it succeeds or FailureCount reaches

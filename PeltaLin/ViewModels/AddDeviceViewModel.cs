@@ -156,7 +156,7 @@ namespace PeltaLin.ViewModels
             // Assumes the new device is the last stored entry. With three stored devices the index
             // is 2; with an empty list it would be -1.
             var index = this.dataAccessService.StorageConnectedDeviceList.Count - 1;
-            CrossSettings.Current.AddOrUpdateValue("CurrentIndex", index);
+            CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, index);
         }
 
         protected override async Task OnRightIconTapped()

@@ -100,8 +100,8 @@ namespace PeltaLin.ViewModels
         {
             // This is the index into the saved device list. It is stored in app settings, so it
             // survives restarts and is shared with the device list screen under the same key.
-            get { return CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0); }
-            set { CrossSettings.Current.AddOrUpdateValue("CurrentIndex", value); }
+            get { return CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0); }
+            set { CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, value); }
         }
 
         public Device_Value CurrentDevice
@@ -156,10 +156,10 @@ namespace PeltaLin.ViewModels
             get { 
                 // Any stored value other than "°F" is treated as Celsius, including a missing or
                 // unexpected setting.
-                var temp = CrossSettings.Current.GetValueOrDefault("SelectedTempScale", "°C");
-                if(temp !="°F")
+                var temp = CrossSettings.Current.GetValueOrDefault(Constants.TEMP_SCALE_KEY, Constants.DEFAULT_TEMP_SCALE);
+                if(temp != Constants.TEMP_SCALE_F)
                 {
-                    temp = "°C";
+                    temp = Constants.TEMP_SCALE_C;
                 }
                 return temp;
             }
@@ -221,7 +221,7 @@ namespace PeltaLin.ViewModels
                 else
                 {
                     var param = new NavigationParameters();
-                    param.Add("DEVICE_DISCONNECTED_KEY", 1);
+                    param.Add(Constants.DEVICE_DISCONNECTED_KEY, 1);
                     await _navigationService.NavigateAsync("SettingsView", param);
                 }
             }
@@ -244,9 +244,9 @@ namespace PeltaLin.ViewModels
         public async void OnNavigatingTo(NavigationParameters parameters)
         {
             SubscribeToDeviceChanges();
-            if (CurrentDevice.DeviceInRange && parameters.ContainsKey("Data"))
+            if (CurrentDevice.DeviceInRange && parameters.ContainsKey(Constants.DATA_PARAMETRS_KEY))
             {
-                var deviceValue = parameters.GetValue<NewDataModel>("Data");
+                var deviceValue = parameters.GetValue<NewDataModel>(Constants.DATA_PARAMETRS_KEY);
                 CurrentDevice.RefreshTemperatures();
                 if (CurrentIndex >= 0 && _dataAccessService.ConnectedDeviceList.Count != 0 && deviceValue.ZoneName != null && deviceValue.ZoneName != CurrentDevice.ZoneName.Trim())
                 {
@@ -346,7 +346,7 @@ namespace PeltaLin.ViewModels
                 // The comparison uses SetTemperatureF as a string against the value read, so the
                 // two must be formatted the same way to detect "no change".
                 if (deviceValue.SetTemperature_Read != "" && deviceValue.SetTemperature_Read != deviceValue.SetTemperatureF.ToString())
-                    deviceData = new NewDataModel() { SetTemperature = deviceValue.SetTemperatureF ,SetTemperatureF= deviceValue.SetTemperatureF, IsCelsius = SelectedTempScale == "°C" ? "1" : "0" };
+                    deviceData = new NewDataModel() { SetTemperature = deviceValue.SetTemperatureF ,SetTemperatureF= deviceValue.SetTemperatureF, IsCelsius = SelectedTempScale == Constants.TEMP_SCALE_C ? "1" : "0" };
             }
             else if (propertyName == "fanSpeed")
             {
@@ -473,7 +473,7 @@ namespace PeltaLin.ViewModels
             NewDataModel deviceValue;
             CopyData(_dataAccessService.CurrentDeviceValue, out deviceValue);
             var param = new NavigationParameters();
-            param.Add("Data", deviceValue);
+            param.Add(Constants.DATA_PARAMETRS_KEY, deviceValue);
             return param;
         }
 

@@ -38,8 +38,8 @@ namespace PeltaLin.ViewModels
         }
         public int CurrentIndex
         {
-            get { return CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0); }
-            set { CrossSettings.Current.AddOrUpdateValue("CurrentIndex", value); }
+            get { return CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0); }
+            set { CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, value); }
         }
         public ICommand DeviceListItemTappedCommand
         {

@@ -48,8 +48,8 @@ namespace PeltaLin.ViewModels
 
         public List<TempScaleItem> CFList { get; set; } = new List<TempScaleItem>
         {
-            new TempScaleItem {Name = "°C"},
-            new TempScaleItem {Name = "°F"}
+            new TempScaleItem {Name = Constants.TEMP_SCALE_C},
+            new TempScaleItem {Name = Constants.TEMP_SCALE_F}
         };
 
         public SettingsViewModel(INavigationService navigationService, IDataAccessService dataAccessService, IUserDialogs userDialogs) : base(navigationService)
@@ -83,15 +83,15 @@ namespace PeltaLin.ViewModels
         /// </summary>
         public int CurrentIndex
         {
-            get => CrossSettings.Current.GetValueOrDefault("CurrentIndex", 0);
-            set => CrossSettings.Current.AddOrUpdateValue("CurrentIndex", value);
+            get => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
+            set => CrossSettings.Current.AddOrUpdateValue(Constants.CURRENT_INDEX, value);
         }
 
         public LanguageItem SelectedLanguage
         {
             get
             {
-                var culture = CrossSettings.Current.GetValueOrDefault("SelectedLanguage", "en-US");
+                var culture = CrossSettings.Current.GetValueOrDefault(Constants.LANGUAGE_KEY, Constants.DEFAULT_LANGUAGE);
                 // Returns null when the stored culture matches no entry in Languages.
                 return Languages.FirstOrDefault(s => s.Value == culture);
             }
@@ -101,7 +101,7 @@ namespace PeltaLin.ViewModels
                 if (value != null)
                 {
                     string culture = value.Value;
-                    CrossSettings.Current.AddOrUpdateValue("SelectedLanguage", culture);
+                    CrossSettings.Current.AddOrUpdateValue(Constants.LANGUAGE_KEY, culture);
                     Strings.Culture = new CultureInfo(culture);
                 }
             }
@@ -110,10 +110,10 @@ namespace PeltaLin.ViewModels
         {
             get
             {
-                var TempScale = CrossSettings.Current.GetValueOrDefault("SelectedTempScale", "°C");
+                var TempScale = CrossSettings.Current.GetValueOrDefault(Constants.TEMP_SCALE_KEY, Constants.DEFAULT_TEMP_SCALE);
                 // Anything other than "°F" is read as "°C", so this getter always finds an entry
                 // in CFList.
-                if (TempScale != "°F") TempScale = "°C";
+                if (TempScale != Constants.TEMP_SCALE_F) TempScale = Constants.TEMP_SCALE_C;
                 return CFList.FirstOrDefault(s => s.Name == TempScale);
             }
             set
@@ -122,11 +122,11 @@ namespace PeltaLin.ViewModels
                 {
                     string ScaleName = value.Name;
                     // Normalised the same way as the getter, so only "°C" or "°F" is ever stored.
-                    if (ScaleName != "°F")
+                    if (ScaleName != Constants.TEMP_SCALE_F)
                     {
-                        ScaleName = "°C";
+                        ScaleName = Constants.TEMP_SCALE_C;
                     }
-                    CrossSettings.Current.AddOrUpdateValue("SelectedTempScale", ScaleName);
+                    CrossSettings.Current.AddOrUpdateValue(Constants.TEMP_SCALE_KEY, ScaleName);
 
                 }
             }
@@ -173,7 +173,7 @@ namespace PeltaLin.ViewModels
                 IsButtonsVisible = false;
                 IsDeviceFieldsVisible = false;
             }
-            else if (parameters.ContainsKey("Data"))
+            else if (parameters.ContainsKey(Constants.DATA_PARAMETRS_KEY))
             {
                 // Trimmed so surrounding spaces don't count toward the 7-character limit checked
                 // on back.
@@ -210,10 +210,10 @@ namespace PeltaLin.ViewModels
                 var bundle = new NewDataModel()
                 {
                     ZoneName = this.ZoneName,
-                    IsCelsius = (this.SelectedTempScale.Name == "°C" ? "1" : "0")
+                    IsCelsius = (this.SelectedTempScale.Name == Constants.TEMP_SCALE_C ? "1" : "0")
                 };
                 var navigationParams = new NavigationParameters();
-                navigationParams.Add("Data", bundle);
+                navigationParams.Add(Constants.DATA_PARAMETRS_KEY, bundle);
                 await _navigationService.GoBackAsync(navigationParams);
             }
         }
