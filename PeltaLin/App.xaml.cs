@@ -59,16 +59,16 @@ namespace PeltaLin
         {
             InitializeComponent();
 
-            var converter = Resolve<IDataAccessService>();
-            var someService = Resolve<IConnectionService>();
-            var res = converter.Load();
+            var dataAccessService = Resolve<IDataAccessService>();
+            var connectionService = Resolve<IConnectionService>();
+            var isLoaded = dataAccessService.Load();
             // The culture is set before any page is built, so their static string bindings read
             // the saved language.
             SetLocale();
 
             // The main screen needs both a successful load and at least one stored device;
             // otherwise the welcome screen is shown.
-            if (converter.StorageConnectedDeviceList.Count != 0 && res)
+            if (dataAccessService.StorageConnectedDeviceList.Count != 0 && isLoaded)
                 MainPage = new NavigationPage(new CarouselMainView());
             else
                 MainPage = new NavigationPage(new StartPageView());

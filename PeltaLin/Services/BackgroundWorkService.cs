@@ -190,14 +190,13 @@ namespace PeltaLin.Services
                             currentDeviceFromStorage = tempList[CurrentDeviceIndex];
 
                             // Stored ids are strings, so the device Guid is compared as text.
-                            DeviceModel currentDevice_temp = _dataAccessService.ConnectedDeviceList.FirstOrDefault(x => x.Device.Id.ToString() == currentDeviceFromStorage.Id);
-                            DeviceModel currentDevice_temp1 = _dataAccessService.LostConnectionDeviceList.FirstOrDefault(x => x.Device.Id.ToString() == currentDeviceFromStorage.Id);
+                            DeviceModel connectedDevice = _dataAccessService.ConnectedDeviceList.FirstOrDefault(x => x.Device.Id.ToString() == currentDeviceFromStorage.Id);
+                            DeviceModel lostDevice = _dataAccessService.LostConnectionDeviceList.FirstOrDefault(x => x.Device.Id.ToString() == currentDeviceFromStorage.Id);
 
                             //Start reconnection for the current device from the known/stored devices list, in case it is neither connected nor in the lost connection list
-                            if (currentDevice_temp == null && currentDevice_temp1 == null)
+                            if (connectedDevice == null && lostDevice == null)
                             {
-                                var connResult = false;
-                                connResult = await _connectionService.ScanAndConnectDevicesAsync(false, currentDeviceFromStorage.Id);
+                                var connResult = await _connectionService.ScanAndConnectDevicesAsync(false, currentDeviceFromStorage.Id);
 
                                 // On iOS, failure is judged by an empty connected list instead of
                                 // the returned flag. Retries climbs to at most 5 in this phase.
@@ -257,23 +256,23 @@ namespace PeltaLin.Services
                                 var deviceLostConn = _dataAccessService.LostConnectionDeviceList.FirstOrDefault(s => s.Id == currentDeviceFromStorage.Id);
                                 bool conResult = await _connectionService.MakingConnectionAsync(deviceLostConn);
 
-                                bool conReselt = false;
+                                bool isReconnected = false;
                                 // A failed attempt still counts as success if the plugin already
                                 // reports the device connected. Otherwise DeleteItem is called
                                 // with false.
                                 if (conResult)
                                 {
-                                    conReselt = true;
+                                    isReconnected = true;
                                     _dataAccessService.LostConnectionDeviceList.Remove(deviceLostConn);
                                 }
                                 else if (deviceLostConn.Device.State == DeviceState.Connected)
                                 {
-                                    conReselt = true;
+                                    isReconnected = true;
                                     _dataAccessService.LostConnectionDeviceList.Remove(deviceLostConn);
                                 }
                                 else
                                 {
-                                    conReselt = false;
+                                    isReconnected = false;
                                     _dataAccessService.DeleteItem(deviceLostConn, false);
                                 }
 
@@ -282,7 +281,7 @@ namespace PeltaLin.Services
                                 {
                                     InitialDeviceStatusUpdated = true;
                                     // Reports the outcome of this first reconnect attempt, once.
-                                    InitialDeviceStatus?.Invoke(null, conReselt);
+                                    InitialDeviceStatus?.Invoke(null, isReconnected);
                                 }
                             }
                         }

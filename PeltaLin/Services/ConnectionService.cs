@@ -100,8 +100,7 @@ namespace PeltaLin.Services
                 // longer matched against the "FF-FF-AA" pattern.
                 _addNew = false;
 
-                var res = await OnConnectCommandExecute(_currentDevice);
-                return res;
+                return await OnConnectCommandExecute(_currentDevice);
             }
         }
 
@@ -162,9 +161,9 @@ namespace PeltaLin.Services
                 // 0xFF is the advertisement record type for manufacturer-specific data.
                 if (a.Device.AdvertisementRecords.Any(x => (int)x.Type == 0xFF))
                 {
-                    var ss = a.Device.AdvertisementRecords;
+                    var records = a.Device.AdvertisementRecords;
                     var have = false;
-                    foreach (var item in ss)
+                    foreach (var item in records)
                     {
                         // Matches the dash-separated hex of the record, e.g. bytes FF FF AA become
                         // "FF-FF-AA". New devices are matched on "FF-FF-AA", known devices on
@@ -203,9 +202,7 @@ namespace PeltaLin.Services
 
         private bool ReadAdvertisingRecord(IDevice device)
         {
-            var result = false;
-
-            return result;
+            return false;
         }
 
         private async Task<bool> OnConnectCommandExecute(DeviceModel device)
@@ -225,8 +222,7 @@ namespace PeltaLin.Services
                     return true;
                 }
 
-                var isConnect = await MakingConnectionAsync(_currentDevice);
-                return isConnect;
+                return await MakingConnectionAsync(_currentDevice);
             }
             catch (Exception)
             {
@@ -281,8 +277,7 @@ namespace PeltaLin.Services
                     }
                 } while (service == null);
 
-                IList<ICharacteristic> characteristics = null;
-                characteristics = await service.GetCharacteristicsAsync();
+                IList<ICharacteristic> characteristics = await service.GetCharacteristicsAsync();
                 if (characteristics == null || characteristics.Count == 0)
                 {
                     throw new Exception("Characteristics not found(");

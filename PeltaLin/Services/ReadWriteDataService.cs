@@ -69,7 +69,7 @@ namespace PeltaLin.Services
         /// Index of the current device in StorageConnectedDeviceList, kept in settings; 0 when
         /// nothing is saved.
         /// </summary>
-        private int CURRENT_INDEX => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
+        private int CurrentIndex => CrossSettings.Current.GetValueOrDefault(Constants.CURRENT_INDEX, 0);
 
         /// <summary>
         /// Retries the write by recursion until it succeeds or FailureCount reaches
@@ -151,7 +151,7 @@ namespace PeltaLin.Services
                 byte[] dataSwVersion = await (await service.GetCharacteristicAsync(Guid.Parse(_swVersionCharacteristic))).ReadAsync();
 
                 string zoneName = Encoding.UTF8.GetString(dataZoneName);
-                string roomTemplel = Convert.ToString(dataRoomTemp[0]);
+                string roomTemperature = Convert.ToString(dataRoomTemp[0]);
                 string setPointTemp = Convert.ToString(dataSetTemp[0]); 
                 // Each of the first three bytes becomes two digits, e.g. {1, 2, 34} gives
                 // "010234"; values of 100 or more take three digits.
@@ -190,13 +190,13 @@ namespace PeltaLin.Services
                 _dataAccessService.CurrentDeviceValue.ZoneName_Read = _dataAccessService.CurrentDeviceValue.ZoneName = zoneName;
 
                 //Update list of connected devices, when Zone name has changed.
-                if (_dataAccessService.StorageConnectedDeviceList[CURRENT_INDEX].ZoneName != zoneName)
+                if (_dataAccessService.StorageConnectedDeviceList[CurrentIndex].ZoneName != zoneName)
                 {
-                    _dataAccessService.StorageConnectedDeviceList[CURRENT_INDEX].ZoneName = zoneName;
+                    _dataAccessService.StorageConnectedDeviceList[CurrentIndex].ZoneName = zoneName;
                     _dataAccessService.SaveZoneName();
                 }
 
-                _dataAccessService.CurrentDeviceValue.CurrentTemperature = roomTemplel;
+                _dataAccessService.CurrentDeviceValue.CurrentTemperature = roomTemperature;
                 _dataAccessService.CurrentDeviceValue.SetTemperature_Read = _dataAccessService.CurrentDeviceValue.SetTemperatureF = setPointTemp;
                 _dataAccessService.CurrentDeviceValue.TermostatId = unitId;
                 _dataAccessService.CurrentDeviceValue.CurrentMode_Read = _dataAccessService.CurrentDeviceValue.CurrentMode = modeOfOperations;

@@ -46,8 +46,6 @@ namespace PeltaLin.ViewModels
 
             _backgroundWorkService.OnStartBackGroundWork();
 
-            var isMocky = App.IsMockyMode;
-
             SubscribeToDeviceChanges();
         }
 
@@ -410,11 +408,9 @@ namespace PeltaLin.ViewModels
             // The temperatures are turned into whole numbers and back to strings. For example,
             // "21" stays "21", so these strings compare equal to the ones SendData builds. A value
             // with a decimal part, such as "21.5", would throw a FormatException here.
-            int setTempC = Convert.ToInt32(obj.SetTemperatureF);
-            CurrentDevice.SetTemperatureF = Convert.ToString(setTempC);
+            CurrentDevice.SetTemperatureF = Convert.ToString(Convert.ToInt32(obj.SetTemperatureF));
 
-            int setTemp_ReadC = Convert.ToInt32(obj.SetTemperature_Read);
-            CurrentDevice.SetTemperature_Read = Convert.ToString(setTemp_ReadC);
+            CurrentDevice.SetTemperature_Read = Convert.ToString(Convert.ToInt32(obj.SetTemperature_Read));
 
             // SetMode is used here, not a direct property write, which may keep this from looking
             // like a user change.
@@ -447,11 +443,10 @@ namespace PeltaLin.ViewModels
         /// </summary>
         private async void TryToConnectSavedDevicesAsync()
         {
-            var storaged_list = new List<StorageDeviceModel>(_dataAccessService.StorageConnectedDeviceList);
-            var connection_id = _dataAccessService.StorageConnectedDeviceList[CurrentIndex];
-            if (connection_id != null)
+            var storedDevice = _dataAccessService.StorageConnectedDeviceList[CurrentIndex];
+            if (storedDevice != null)
             {
-                await _connectionService.ScanAndConnectDevicesAsync(addNew: false, connection_id.Id);
+                await _connectionService.ScanAndConnectDevicesAsync(addNew: false, storedDevice.Id);
             }
         }
 

@@ -37,9 +37,9 @@ namespace PeltaLin.Views
 			{
 				// Null when there is no main page, which compares false and leaves the safe area
 				// off.
-				var pageHeight = Application.Current.MainPage?.Height > 811;
+				var isTallPage = Application.Current.MainPage?.Height > 811;
 
-				if (pageHeight)
+				if (isTallPage)
 				{
 					SafeAreaPage.SetUseSafeArea(On<iOS>(), true);
 				}
