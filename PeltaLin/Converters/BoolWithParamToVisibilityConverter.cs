@@ -16,12 +16,12 @@ namespace PeltaLin.Converters
             // A converter parameter is required. It must be exactly "android" or "ios" in
             // lowercase.
             String param = parameter.ToString();
-            if (Device.RuntimePlatform == "Android" && param == "android")
+            if (Device.RuntimePlatform == Device.Android && param == "android")
             {
                 return inputValue;
             }
             else
-            if (Device.RuntimePlatform == "iOS" && param == "ios")
+            if (Device.RuntimePlatform == Device.iOS && param == "ios")
             {
                 return inputValue;
             }

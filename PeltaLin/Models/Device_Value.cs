@@ -416,20 +416,20 @@ namespace PeltaLin.Models
             {
                 // Only codes 1 to 3 show the icon, matching the three messages in ErrorText. Every
                 // other code, including 0, hides it.
-                if (errorCode == 1)
+                if (errorCode == (int)ErrorType.FAULTY_ROOM_TEMPERATURE_SENSOR)
                 {
                     return true;
                     
                 }
                
                 else
-                if (errorCode == 2)
+                if (errorCode == (int)ErrorType.FAULTY_OUTDOOR_TEMPERATURE_SENSOR)
                 {
                     return true;
                     
                 }
                 else
-                if (errorCode == 3)
+                if (errorCode == (int)ErrorType.FAULTY_INDOOR_TEMPERATURE_SENSOR)
                 {
                     return true;
                     
@@ -442,19 +442,19 @@ namespace PeltaLin.Models
         {
             get
             {
-                if (errorCode == 1)
+                if (errorCode == (int)ErrorType.FAULTY_ROOM_TEMPERATURE_SENSOR)
                 {
                     return Strings.FAULTY_ROOM_TEMPERATURE_SENSOR;
 
                 }
 
                 else
-                if (errorCode == 2)
+                if (errorCode == (int)ErrorType.FAULTY_OUTDOOR_TEMPERATURE_SENSOR)
                 {
                     return Strings.FAULTY_OUTDOOR_TEMPERATURE_SENSOR;
                 }
                 else
-                if (errorCode == 3)
+                if (errorCode == (int)ErrorType.FAULTY_INDOOR_TEMPERATURE_SENSOR)
                 {
                     return Strings.FAULTY_INDOOR_TEMPERATURE_SENSOR;
 

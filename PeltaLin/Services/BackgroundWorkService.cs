@@ -200,7 +200,7 @@ namespace PeltaLin.Services
 
                                 // On iOS, failure is judged by an empty connected list instead of
                                 // the returned flag. Retries climbs to at most 5 in this phase.
-                                if ((Device.RuntimePlatform != "iOS" && !connResult) || (Device.RuntimePlatform == "iOS" && _dataAccessService.ConnectedDeviceList.Count == 0))
+                                if ((Device.RuntimePlatform != Device.iOS && !connResult) || (Device.RuntimePlatform == Device.iOS && _dataAccessService.ConnectedDeviceList.Count == 0))
                                 {
                                     if (_dataAccessService.CurrentDeviceValue.Retries < 5)
                                     {

@@ -57,7 +57,7 @@ namespace PeltaLin.ViewModels
         private async void ShowConnectionLoading()
         {
             int trials = 0;
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
                 await Task.Delay(500);
             var loadingDialog = _userDialogs.Loading(Strings.connecting);
             _backgroundWorkService.InitialDeviceStatusUpdated = false;

@@ -103,7 +103,7 @@ namespace PeltaLin.Views
 				await DisplayAlert(string.Empty, Strings.deviceInManualMode, Strings.Close);
 			}
 			else
-			if(Device.RuntimePlatform == "iOS")
+			if(Device.RuntimePlatform == Device.iOS)
 			{
 				// Reading stops before the picker opens, and the short delay lets it settle before
 				// focusing, so incoming readings do not overwrite the picker while it is shown.
