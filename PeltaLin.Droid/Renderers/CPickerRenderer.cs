@@ -30,7 +30,7 @@ namespace PeltaLin.Droid.Renderers
             // NewElement is null when the renderer is being detached; there is nothing to set up.
             if (e.NewElement == null) return;
             var _iface = Element as CPicker;
-            var thisTextView = (TextView)Control;
+            var thisTextView = Control;
             // Uses the CPicker placeholder as the hint on the native text view.
             thisTextView.Hint = _iface.Placeholder;
             SetBackgroundDrawable(Resource.Drawable.textbox_normal);

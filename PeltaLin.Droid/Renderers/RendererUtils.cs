@@ -87,8 +87,7 @@ namespace PeltaLin.Droid.Renderers
                 (int)normalImage, //default
                 };
 
-            var result = new Android.Content.Res.ColorStateList(states, colors);
-            return result;
+            return new Android.Content.Res.ColorStateList(states, colors);
         }
 
         /// <summary>

@@ -59,11 +59,11 @@ namespace PeltaLin.Services
                 ConnectedDeviceList.Add(item);
             }
 
-            var storageDevice = StorageConnectedDeviceList.Where(p => p.Id == item.Id).Any();
+            var isStored = StorageConnectedDeviceList.Where(p => p.Id == item.Id).Any();
 
             // Persists only when the id is new, so a later zone name passed for a known id is
             // ignored; SaveZoneName writes edits instead.
-            if (!storageDevice)
+            if (!isStored)
             {
                 var storageConnectedItem = new StorageDeviceModel { Id = item.Id, Name = item.Name, ZoneName = zoneName };
                 StorageConnectedDeviceList.Add(storageConnectedItem);

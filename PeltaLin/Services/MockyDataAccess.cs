@@ -122,7 +122,7 @@ namespace PeltaLin.Services
         /// </summary>
         private T CopyData <T> (Device_Value device_Value) where T : Device_Value, new()
         {
-            var temp = new T
+            return new T
             {
                 ZoneName = device_Value.ZoneName,
                 TermostatId = device_Value.TermostatId,
@@ -136,7 +136,6 @@ namespace PeltaLin.Services
                 fanSpeed = device_Value.fanSpeed,
                 swVersion = device_Value.swVersion
             };
-            return temp;
         }
 
         public void ClearStorageConnectedDeviceList()
